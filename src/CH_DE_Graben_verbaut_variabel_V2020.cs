@@ -30,8 +30,7 @@ namespace Subassembly
             var templateFile = Path.Combine(templateDir, "ProxyDllTemplate.tpl");
             var needsCompile = false;
             // Builds the library when it is missing or older than the template. If the library
-            // exists but the template does not, the constructor returns here and nothing is
-            // loaded, so all fields stay null.
+            // exists but the template does not, the existing library is loaded as it is.
             if (!File.Exists(dllFile))
                 needsCompile = true;
             else if (File.Exists(templateFile))
@@ -41,8 +40,6 @@ namespace Subassembly
                 if (ts1 < ts2)
                     needsCompile = true;
             }
-            else
-                return;
 
             if (needsCompile)
             {
@@ -71,8 +68,7 @@ namespace Subassembly
 
         private static void InitializeMethods(string dllFile)
         {
-            // Any load, lookup or construction error is swallowed, so fields set before the
-            // failure keep their values and the rest stay null.
+            // Any load, lookup or construction error is passed on, so callers see its real cause.
             try
             {
                 var assembly = Assembly.LoadFrom(dllFile);
@@ -87,6 +83,7 @@ namespace Subassembly
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

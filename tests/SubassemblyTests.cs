@@ -87,16 +87,15 @@ namespace Subassembly.Tests
         }
 
         [Fact]
-        public void LibraryWithoutTemplateIsNotLoadedSoTheFirstCallFails()
+        public void LibraryWithoutTemplateIsLoadedAsItIs()
         {
-            RunHost();
+            var first = RunHost();
             File.Delete(Template);
 
             var run = RunHost();
 
-            Assert.NotEqual(0, run.ExitCode);
-            Assert.Equal("", run.Output);
-            Assert.Contains("NullReferenceException", run.Error);
+            Assert.Equal(0, run.ExitCode);
+            Assert.Equal(first.Output, run.Output);
         }
     }
 }
