@@ -35,9 +35,9 @@ namespace Subassembly
                 needsCompile = true;
             else if (File.Exists(templateFile))
             {
-                var ts1 = File.GetLastWriteTime(dllFile);
-                var ts2 = File.GetLastWriteTime(templateFile);
-                if (ts1 < ts2)
+                var dllWriteTime = File.GetLastWriteTime(dllFile);
+                var templateWriteTime = File.GetLastWriteTime(templateFile);
+                if (dllWriteTime < templateWriteTime)
                     needsCompile = true;
             }
 
