@@ -50,7 +50,10 @@ namespace Subassembly
                 sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "ca9c63c34fee488dad6f9ef4f648986a");
                 sourceCodes = sourceCodes.Replace("%Version_Proxy%", "13.0.613.0");
 
-                var references = new string[] { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
+                var windowsFormsAssembly = "System.Windows.Forms.dll";
+                var microsoftCSharpAssembly = "Microsoft.CSharp.dll";
+                var systemAssembly = "System.dll";
+                var references = new string[] { windowsFormsAssembly, microsoftCSharpAssembly, systemAssembly };
 
                 // Deletes the old library first, so a failed compile cannot leave a stale library
                 // in place.
